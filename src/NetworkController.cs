@@ -32,7 +32,7 @@ public class NetworkController : NetworkManager
     public const short SPEED_DATA_NETWORK_CODE = 3;
     public const short SECOND_PLAYER_NETWORK_CODE = 4;
     public const short START_GAME_NETWORK_CODE = 5;
-    public const short END_GAME_NETWORK_CODE = 5;
+    public const short END_GAME_NETWORK_CODE = 10;
     public const short OPPENONET_TIME_NETWORK_CODE = 6;
     public const short READY_GAME_NETWORK_CODE = 7;
     public const short SEND_DATA_TIME_NETWORK_CODE = 8;
@@ -112,6 +112,7 @@ public class NetworkController : NetworkManager
         NetworkServer.RegisterHandler(MsgType.Highest + SECOND_PLAYER_NETWORK_CODE, SecondPlayer);
         NetworkServer.RegisterHandler(MsgType.Highest + READY_GAME_NETWORK_CODE, ReadyToPlay);
         NetworkServer.RegisterHandler(MsgType.Highest + SCENE_LOADED_NETWORK_CODE, ServerSceneLoaded);
+        NetworkServer.RegisterHandler(MsgType.Highest + END_GAME_NETWORK_CODE, EndGame);
 
         _readyCount = 0;
     }
@@ -125,6 +126,7 @@ public class NetworkController : NetworkManager
         NetworkServer.UnregisterHandler(MsgType.Highest + SECOND_PLAYER_NETWORK_CODE);
         NetworkServer.UnregisterHandler(MsgType.Highest + READY_GAME_NETWORK_CODE);
         NetworkServer.UnregisterHandler(MsgType.Highest + SCENE_LOADED_NETWORK_CODE);
+        NetworkServer.UnregisterHandler(MsgType.Highest + END_GAME_NETWORK_CODE);
     }
 
     //Client-side messages
@@ -136,7 +138,6 @@ public class NetworkController : NetworkManager
         client.RegisterHandler(MsgType.Highest + SPEED_DATA_NETWORK_CODE, OpponentSpeed);
 
         client.RegisterHandler(MsgType.Highest + START_GAME_NETWORK_CODE, StartGame);
-        client.RegisterHandler(MsgType.Highest + END_GAME_NETWORK_CODE, EndGame);
         client.RegisterHandler(MsgType.Highest + OPPENONET_TIME_NETWORK_CODE, OpponentTime);
         client.RegisterHandler(MsgType.Highest + SEND_DATA_TIME_NETWORK_CODE, SendDataTime);
         client.RegisterHandler(MsgType.Highest + SCENE_LOADED_NETWORK_CODE, ClientSceneLoaded);
@@ -175,7 +176,7 @@ public class NetworkController : NetworkManager
         {
             if (p != message.conn.connectionId)
             {
-                NetworkServer.SendToClient(p, MsgType.Highest + OPPENONET_TIME_NETWORK_CODE, speedMessage);
+                NetworkServer.SendToClient(p, MsgType.Highest + SPEED_DATA_NETWORK_CODE, speedMessage);
             }
         }
     }
@@ -278,6 +279,8 @@ public class NetworkController : NetworkManager
     public void OpponentTime(NetworkMessage message)
     {
         EndMessage startMessage = message.ReadMessage<EndMessage>();
+
+        MonoSingleton<GamePlayController>.Instance.OpponentTimer = startMessage.Time;
     }
 
     public void SendDataTime(NetworkMessage message)

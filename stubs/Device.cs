@@ -74,7 +74,7 @@ namespace UnityEngine
         }
 
         /// <summary>Queues work for this device's next frame, as a network packet arrives.</summary>
-        public void Post(Action action)
+        internal void Post(Action action)
         {
             _posts.Enqueue(action);
         }
@@ -120,7 +120,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a method by name on every live behaviour, as Unity's SendMessage does.</summary>
-        public void Broadcast(string method, params object[] args)
+        internal void Broadcast(string method, params object[] args)
         {
             foreach (MonoBehaviour behaviour in Live())
             {

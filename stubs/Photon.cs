@@ -45,17 +45,11 @@ public class RaiseEventOptions
 
 public class PhotonPlayer
 {
-    public readonly int ID;
-
-    private PhotonPlayer(int id)
-    {
-        ID = id;
-    }
-
+    /// <summary>The player of that id in this device's room, or null.</summary>
     public static PhotonPlayer Find(int id)
     {
         Room room = PhotonNetwork.room;
-        return room != null && room.Players.Any(p => p.Value == id) ? new PhotonPlayer(id) : null;
+        return room != null && room.Players.Any(p => p.Value == id) ? new PhotonPlayer() : null;
     }
 }
 

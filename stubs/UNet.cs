@@ -129,7 +129,6 @@ namespace UnityEngine.Networking
 
     public class NetworkMessage
     {
-        public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
 
@@ -308,7 +307,7 @@ namespace UnityEngine.Networking
                 if (handlers().TryGetValue(msgType, out handler))
                 {
                     Debug.Log("Relay: message " + msgType + " handled");
-                    handler(new NetworkMessage { msgType = msgType, conn = conn, reader = new NetworkReader(data) });
+                    handler(new NetworkMessage { conn = conn, reader = new NetworkReader(data) });
                 }
                 else
                 {

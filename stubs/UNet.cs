@@ -176,7 +176,6 @@ namespace UnityEngine.Networking
     {
         internal class Server
         {
-            public bool Active;
             public NetworkManager Manager;
             public readonly Dictionary<short, NetworkMessageDelegate> Handlers = new Dictionary<short, NetworkMessageDelegate>();
             public readonly List<NetworkConnection> Connections = new List<NetworkConnection>();
@@ -249,7 +248,6 @@ namespace UnityEngine.Networking
         {
             matchInfo = info;
             NetworkServer.Server server = NetworkServer.State;
-            server.Active = true;
             server.Manager = this;
             server.Connections.Clear();
             OnStartServer();
@@ -355,7 +353,6 @@ namespace UnityEngine.Networking
                 conn.Peer.Post(() => client.Manager.OnClientDisconnect(link));
             }
             server.Connections.Clear();
-            server.Active = false;
             Debug.Log("Relay: server stopped");
             server.Manager.OnStopServer();
         }

@@ -358,7 +358,7 @@ public class NetworkController : NetworkManager
         }
         // Matchmaking starts again from the first page on every search.
         _lookingForGamePage = 0;
-        // The second argument is _lookingForGamePage*10+10. Page 0 gives 10, page 2 gives 30.
+        // Every page holds 10 matches (on page 0 the size below is 10), so page N starts at match N*10.
         matchMaker.ListMatches(_lookingForGamePage, _lookingForGamePage*10+10, string.Empty, true, 0, 0, OnMatchList);
 
         // The game is marked multiplayer as soon as the search begins, before any match is found.
@@ -392,7 +392,7 @@ public class NetworkController : NetworkManager
             if(!matchIsFound)
             {
                 _lookingForGamePage++;
-                matchMaker.ListMatches(_lookingForGamePage, _lookingForGamePage * 10 + 10, string.Empty, true, 0, 0, OnMatchList);
+                matchMaker.ListMatches(_lookingForGamePage, 10, string.Empty, true, 0, 0, OnMatchList);
             }
         }
         else

@@ -143,13 +143,10 @@ public class UIController : MonoBehaviour
             }
 
         }
-        // Index 0 is treated as the main-level back key; it is turned off here so Escape does not
-        // fire while the second level is showing.
-        AndroidBackButtons[0].GetComponent<AndroidBackButton>().enabled = false;
         MonoSingleton<SoundManager>.Instance.PlaySoundFx(MonoSingleton<SoundManager>.Instance._buttonClick);
 
         // With no truck owned the slide never starts and the menu stays where it is; only the shop
-        // prompt appears.
+        // prompt appears and the main-level back key stays on.
         if (MonoSingleton<TruckShop>.Instance.FirstTruckBuy() == false)
         {
             ShutDownBottomPanels();
@@ -159,6 +156,9 @@ public class UIController : MonoBehaviour
         }
         else
         {
+            // Index 0 is treated as the main-level back key; it is turned off here so Escape does not
+            // fire while the second level is showing.
+            AndroidBackButtons[0].GetComponent<AndroidBackButton>().enabled = false;
             ShutDownBottomPanels();
             Message.instance.CloseMessageBox();
             _secondMenu.SetActive(true);
@@ -722,6 +722,8 @@ public class UIController : MonoBehaviour
             Message.instance.CloseMessageBox();
         }
 
+        // A close still pending from a slide would hide the panel that is opening now.
+        CancelInvoke("CloseInfo");
         InfoPanel.SetActive(false);
         // Turned off and on so the Animator restarts, then IsClose is cleared so the open
         // animation plays.

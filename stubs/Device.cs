@@ -25,7 +25,7 @@ namespace UnityEngine
         internal int FrameCount;
 
         private readonly Queue<Action> _posts = new Queue<Action>();
-        private readonly List<KeyValuePair<float, Action>> _invokes = new List<KeyValuePair<float, Action>>();
+        private readonly List<Tuple<float, MonoBehaviour, string>> _invokes = new List<Tuple<float, MonoBehaviour, string>>();
         private readonly Dictionary<Type, object> _state = new Dictionary<Type, object>();
 
         public Device(string name)
@@ -110,10 +110,10 @@ namespace UnityEngine
                     }
                 }
                 FrameCount++;
-                foreach (KeyValuePair<float, Action> due in _invokes.Where(i => i.Key <= Time.time).ToList())
+                foreach (Tuple<float, MonoBehaviour, string> due in _invokes.Where(i => i.Item1 <= Time.time).ToList())
                 {
                     _invokes.Remove(due);
-                    Guard(due.Value);
+                    Call(due.Item2, due.Item3);
                 }
                 Keys.Clear();
             });
@@ -128,9 +128,14 @@ namespace UnityEngine
             }
         }
 
-        internal void Schedule(float delay, Action action)
+        internal void Schedule(float delay, MonoBehaviour target, string method)
         {
-            _invokes.Add(new KeyValuePair<float, Action>(Time.time + delay, action));
+            _invokes.Add(Tuple.Create(Time.time + delay, target, method));
+        }
+
+        internal void Unschedule(MonoBehaviour target, string method)
+        {
+            _invokes.RemoveAll(i => i.Item2 == target && i.Item3 == method);
         }
 
         internal IEnumerable<T> Active<T>()

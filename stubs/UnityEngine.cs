@@ -143,7 +143,12 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            Device.Current.Schedule(time, () => Device.Call(this, methodName));
+            Device.Current.Schedule(time, this, methodName);
+        }
+
+        public void CancelInvoke(string methodName)
+        {
+            Device.Current.Unschedule(this, methodName);
         }
     }
 

@@ -61,6 +61,8 @@ public class MenuTests
         Assert.Equal(new[] { -125f, 0f, 125f }, new[] { _play.X("MainMenu"), _play.X("SecondScrollRect"), _play.X("ThirdScrollRect") });
         Assert.False(On("TruckContainer") || On("TruckPanel"));
         Assert.True(KeyEnabled("BackShop") && !KeyEnabled("BackMain"));
+        _play.Do("alice UIController.OpenMileStones", "frames 80");
+        Assert.True(On("MileStonePanel") && On("InfoPanel"));
 
         _play.Do("alice UIController.BackTransform SecondScrollRect", "frames 20");
         Assert.Equal(new[] { 0f, 125f, 250f }, new[] { _play.X("MainMenu"), _play.X("SecondScrollRect"), _play.X("ThirdScrollRect") });
@@ -77,6 +79,7 @@ public class MenuTests
         Assert.Equal("Please go to shop and purchase a Truck", _play.Text("MessageText"));
         Assert.Equal(125f, _play.X("SecondScrollRect"));
         Assert.False(On("GarageController"));
+        Assert.True(KeyEnabled("BackMain"));
         Assert.NotEqual(gray, _play.Alice("GarageTop").GetComponent<Image>().color.ToString());
 
         _play.Do("alice UIController.MoveBotombAR TruckBar", "frames 10");

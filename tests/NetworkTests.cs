@@ -76,7 +76,7 @@ public class NetworkTests
         other.Run(() =>
         {
             NetworkMatch matchMaker = new NetworkMatch();
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < 15; i++)
             {
                 matchMaker.CreateMatch("full", 2, true, "", "", "", 0, 0,
                     (success, info, match) => matchMaker.JoinMatch(match.networkId, "", "", "", 0, 0, (s, e, m) => { }));
@@ -86,7 +86,7 @@ public class NetworkTests
         other.Frame();
 
         string output = _play.Do("alice NetworkController.FindGame", "frames 5", "bob NetworkController.FindGame", "frames 10");
-        Assert.Contains("bob log: Page 1, Success True, count 1", output);
+        Assert.Contains("bob log: Page 1, Success True, count 6", output);
         Assert.Equal(1, Bob.OpponentTruck._truckId);
     }
 

@@ -358,8 +358,8 @@ public class NetworkController : NetworkManager
         }
         // Matchmaking starts again from the first page on every search.
         _lookingForGamePage = 0;
-        // Every page holds 10 matches (on page 0 the size below is 10), so page N starts at match N*10.
-        matchMaker.ListMatches(_lookingForGamePage, _lookingForGamePage*10+10, string.Empty, true, 0, 0, OnMatchList);
+        // Every page holds 10 matches, so page N starts at match N*10.
+        matchMaker.ListMatches(_lookingForGamePage, 10, string.Empty, true, 0, 0, OnMatchList);
 
         // The game is marked multiplayer as soon as the search begins, before any match is found.
         _inMultiplayerGame = true;
@@ -415,7 +415,7 @@ public class NetworkController : NetworkManager
             // If the join fails, for example because the slot was filled first, the search
             // restarts from page 0.
             _lookingForGamePage = 0;
-            matchMaker.ListMatches(_lookingForGamePage, _lookingForGamePage * 10 + 10, string.Empty, true, 0, 0, OnMatchList);
+            matchMaker.ListMatches(_lookingForGamePage, 10, string.Empty, true, 0, 0, OnMatchList);
         }
     }
 

@@ -221,13 +221,13 @@ public class NetworkController : NetworkManager
 
     public void EndGame(NetworkMessage message)
     {
-        EndMessage startMessage = message.ReadMessage<EndMessage>();
+        EndMessage endMessage = message.ReadMessage<EndMessage>();
 
         foreach (int p in _peers)
         {
             if (p != message.conn.connectionId)
             {
-                NetworkServer.SendToClient(p, MsgType.Highest + OPPENONET_TIME_NETWORK_CODE, startMessage);
+                NetworkServer.SendToClient(p, MsgType.Highest + OPPENONET_TIME_NETWORK_CODE, endMessage);
             }
         }
     }
@@ -278,9 +278,9 @@ public class NetworkController : NetworkManager
 
     public void OpponentTime(NetworkMessage message)
     {
-        EndMessage startMessage = message.ReadMessage<EndMessage>();
+        EndMessage endMessage = message.ReadMessage<EndMessage>();
 
-        MonoSingleton<GamePlayController>.Instance.OpponentTimer = startMessage.Time;
+        MonoSingleton<GamePlayController>.Instance.OpponentTimer = endMessage.Time;
     }
 
     public void SendDataTime(NetworkMessage message)
@@ -335,12 +335,12 @@ public class NetworkController : NetworkManager
 
     public void SendMyTime(float time)
     {
-        EndMessage speedMessage = new EndMessage();
+        EndMessage endMessage = new EndMessage();
         {
-            speedMessage.Sender = client.connection.connectionId;
-            speedMessage.Time = time;
+            endMessage.Sender = client.connection.connectionId;
+            endMessage.Time = time;
         }
-        client.Send(MsgType.Highest + END_GAME_NETWORK_CODE, speedMessage);
+        client.Send(MsgType.Highest + END_GAME_NETWORK_CODE, endMessage);
     }
 
     public void ReadyToPlay()

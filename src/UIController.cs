@@ -534,9 +534,7 @@ public class UIController : MonoBehaviour
 
     public void OpenGearItems(GameObject _Slider)
     {
-        string _name;
         MonoSingleton<SoundManager>.Instance.PlaySoundFx(MonoSingleton<SoundManager>.Instance._buttonClick);
-        _name = _Slider.name;
         // Each branch needs both the exact slider name and the matching unlock; a name not listed
         // here, or a locked item, does nothing beyond the click sound.
         if (_Slider.name == "ENGINE RPM" && MonoSingleton<TruckShop>.Instance.UnlockGarageItems(TruckShop.UnlockItems.RPM))
@@ -716,7 +714,7 @@ public class UIController : MonoBehaviour
 
         // Compares the message box's existence with this component's active state, not with
         // whether the box is showing.
-        if ((bool)Message.instance.MessageBox.gameObject == isActiveAndEnabled)
+        if (Message.instance.MessageBox.gameObject == isActiveAndEnabled)
         {
 
             Message.instance.CloseMessageBox();

@@ -107,7 +107,7 @@ public class UIController : MonoBehaviour
 
     GameObject TJ_Btn;
     /// <summary>
-    /// Only stores the button and shows a message; TJ_Btn is not touched again anywhere shown here.
+    /// Only stores the button and shows a message; nothing reads TJ_Btn afterwards.
     /// </summary>
     public void TabjoyButtonDisable(GameObject obj)
     {

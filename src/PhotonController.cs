@@ -246,8 +246,6 @@ public class PhotonController : Photon.MonoBehaviour
 
     public void OnEvent(byte eventCode, object content, int senderId)
     {
-        PhotonPlayer sender = PhotonPlayer.Find(senderId);
-
         // The result is null when content is not a Hashtable.
         ExitGames.Client.Photon.Hashtable con = content as ExitGames.Client.Photon.Hashtable;
 

@@ -43,16 +43,6 @@ public class RaiseEventOptions
     public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 }
 
-public class PhotonPlayer
-{
-    /// <summary>The player of that id in this device's room, or null.</summary>
-    public static PhotonPlayer Find(int id)
-    {
-        Room room = PhotonNetwork.room;
-        return room != null && room.Players.Any(p => p.Value == id) ? new PhotonPlayer() : null;
-    }
-}
-
 public class Room
 {
     internal string Version;

@@ -47,7 +47,7 @@ public class Room
 {
     internal string Version;
     internal int LastId;
-    internal readonly List<KeyValuePair<Device, int>> Players = new List<KeyValuePair<Device, int>>();
+    internal readonly List<Device> Players = new List<Device>();
 
     public byte MaxPlayers { get; internal set; }
     public int PlayerCount { get { return Players.Count; } }
@@ -68,7 +68,7 @@ public class NetworkingPeer
         {
             return false;
         }
-        foreach (Device other in me.Room.Players.Select(p => p.Key).Where(d => d != Device.Current))
+        foreach (Device other in me.Room.Players.Where(d => d != Device.Current))
         {
             object copy = customEventContent;
             if (customEventContent is ExitGames.Client.Photon.Hashtable)
@@ -180,7 +180,7 @@ public static class PhotonNetwork
         Client me = Me;
         if (me.Room != null)
         {
-            me.Room.Players.RemoveAll(p => p.Key == Device.Current);
+            me.Room.Players.Remove(Device.Current);
             if (me.Room.PlayerCount == 0)
             {
                 Rooms.Remove(me.Room);
@@ -194,7 +194,7 @@ public static class PhotonNetwork
     private static void Enter(Client me, Room joined)
     {
         me.Id = ++joined.LastId;
-        joined.Players.Add(new KeyValuePair<Device, int>(Device.Current, me.Id));
+        joined.Players.Add(Device.Current);
         me.Room = joined;
         Debug.Log(string.Format("Photon: in room as player {0}, {1} of {2}", me.Id, joined.PlayerCount, joined.MaxPlayers));
         Device.Current.Broadcast("OnJoinedRoom");
